@@ -1,16 +1,16 @@
-using System.Linq;
+using System.Net.Sockets;
 using System.Text;
 
 namespace TorvaLin.Tests
 {
+    delegate void Send(ref NetworkStream ns);
+
     static class Frames
     {
-        // A reply as the unit sends it: start code, ID, name, response code, length, data, CRC.
+        // A reply as the unit sends it, with text data.
         public static byte[] Reply(byte[] id, string name, string code, string data)
         {
-            byte[] body = id.Concat(Encoding.ASCII.GetBytes(name + code + data.Length.ToString("X4") + data)).ToArray();
-            int crc = CRC16_CCITT_kermit.CRCBytes(body);
-            return new byte[] { (byte)':' }.Concat(body).Concat(new byte[] { (byte)(crc >> 8), (byte)crc }).ToArray();
+            return DebugUnitStandIn.Frame(id, name, code, Encoding.ASCII.GetBytes(data));
         }
 
         // The reply in a 256-byte buffer, as the callers read it.

@@ -10,8 +10,6 @@ namespace TorvaLin.Tests
     [Collection("DebugUnit")]
     public class SendCommandTests
     {
-        delegate void Send(ref NetworkStream ns);
-
         // What a command that writes to the stream puts on the wire.
         static byte[] Sent(Send send)
         {

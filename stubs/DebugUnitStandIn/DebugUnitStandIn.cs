@@ -1,5 +1,5 @@
 // A plain stand-in for the wireless debug unit, a device these machines lack. It listens on
-// 127.0.0.1 (TCP 8000, UDP 10020), answers the frames of ../../../shared/PROTOCOL.md, computes
+// 127.0.0.1 (TCP 8000, UDP 10020), answers the frames that src/SendCommand.cs builds, computes
 // every reply from what it was sent, and sends its 23 and 29 packets to port 10011.
 // Start it with: mono DebugUnitStandIn.exe [registered IDs] [disconnected IDs], IDs comma-separated.
 using System;
@@ -127,7 +127,6 @@ namespace TorvaLin
             string name = Encoding.ASCII.GetString(request, 3, 2);
             if (!Helper.IsCRCMatched(ref request))
                 return Frame(id, name, "01", new byte[0]);
-            string data = Encoding.ASCII.GetString(request, 11, int.Parse(Encoding.ASCII.GetString(request, 7, 4), NumberStyles.AllowHexSpecifier));
             lock (lock_)
             {
                 switch (name)
@@ -146,7 +145,7 @@ namespace TorvaLin
                     case "20":
                         return Frame(parentID_, name, "00", Encoding.ASCII.GetBytes(settings_));
                     case "21":
-                        settings_ = data;
+                        settings_ = Encoding.ASCII.GetString(request, 11, int.Parse(Encoding.ASCII.GetString(request, 7, 4), NumberStyles.AllowHexSpecifier));
                         break;
                     default:
                         return Frame(id, name, "02", new byte[0]);

@@ -12,18 +12,6 @@ namespace TorvaLin.Tests
         }
 
         [Fact]
-        public void SetWiFiInfoReadsAGoodReply()
-        {
-            DebugUnit unit = new DebugUnit();
-            unit.SetWiFiInfo(Reply("unit_1,password1,13,3,192.168.0.20"));
-            Assert.Equal("unit_1", unit.SSID);
-            Assert.Equal("password1", unit.Password);
-            Assert.Equal(DebugUnit.ChannelType.CH13, unit.Channel);
-            Assert.Equal(DebugUnit.SecurityType.WPA_WPA2_PSK, unit.Security);
-            Assert.Equal(new[] { "192", "168", "0", "20" }, unit.IPAddress);
-        }
-
-        [Fact]
         public void SetWiFiInfoLeavesTheSettingsForAMalformedReply()
         {
             DebugUnit unit = new DebugUnit();

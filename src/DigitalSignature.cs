@@ -20,10 +20,10 @@ namespace TorvaLin
       //文字列をbyte配列に変換する
       byte[] bs = System.Text.Encoding.UTF8.GetBytes(message);
 
-      //SHA1Managedオブジェクトを作成
-      SHA1Managed sha1 = new SHA1Managed();
+      //SHA256Managedオブジェクトを作成
+      SHA256Managed sha256 = new SHA256Managed();
       //ハッシュ値を求める
-      byte[] hashValue = sha1.ComputeHash(bs);
+      byte[] hashValue = sha256.ComputeHash(bs);
 
       //RSACryptoServiceProviderオブジェクトの作成
       RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
@@ -34,7 +34,7 @@ namespace TorvaLin
       //RSAPKCS1SignatureFormatterオブジェクトを作成
       RSAPKCS1SignatureFormatter f = new RSAPKCS1SignatureFormatter(rsa);
       //署名の変換に使用するハッシュ アルゴリズムを設定
-      f.SetHashAlgorithm("SHA1");
+      f.SetHashAlgorithm("SHA256");
       //署名を作成する
       byte[] s = f.CreateSignature(hashValue);
 
@@ -54,10 +54,10 @@ namespace TorvaLin
       //文字列をbyte配列に変換する
       byte[] bs = System.Text.Encoding.UTF8.GetBytes(message);
 
-      //SHA1Managedオブジェクトを作成
-      SHA1Managed sha1 = new SHA1Managed();
+      //SHA256Managedオブジェクトを作成
+      SHA256Managed sha256 = new SHA256Managed();
       //ハッシュ値を求める
-      byte[] hashValue = sha1.ComputeHash(bs);
+      byte[] hashValue = sha256.ComputeHash(bs);
 
       //RSACryptoServiceProviderオブジェクトの作成
       RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
@@ -68,7 +68,7 @@ namespace TorvaLin
       //RSAPKCS1SignatureDeformatterオブジェクトを作成
       RSAPKCS1SignatureDeformatter deformatter = new RSAPKCS1SignatureDeformatter(rsa);
       //署名の変換に使用するハッシュ アルゴリズムを設定
-      deformatter.SetHashAlgorithm("SHA1");
+      deformatter.SetHashAlgorithm("SHA256");
       //署名を検証する
       //戻り値で、署名が正しいかどうか分かる
       return deformatter.VerifySignature(hashValue, System.Convert.FromBase64String(signature));
@@ -83,8 +83,8 @@ namespace TorvaLin
     /// <param name="privateKey">秘密鍵XML文字列</param>
     public static void CreateKeys(out string publicKey, out string privateKey)
     {
-      //RSACryptoServiceProviderオブジェクトの作成
-      RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
+      //RSACryptoServiceProviderオブジェクトの作成（2048ビットの鍵）
+      RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048);
 
       //公開鍵をXML形式の文字列で取得
       //引数にfalseを指定して、公開鍵を取得

@@ -38,11 +38,13 @@ namespace TorvaLin
 
       //デバッグユニットのIPアドレスを解決
       string destinationIP = Helper.GetDefaultGatewayIPAddress();
-      // An empty string is how a missing gateway is signalled here; only the console hears about
-      // it, and no dialog is shown.
+      // An empty string is how a missing gateway is signalled here; the user is told to join the
+      // unit's Wi-Fi first.
       if (destinationIP == "")
       {
         Console.WriteLine("デバッグユニットのIPアドレスを取得できませんでした。デバッグユニットに接続してください。");
+        MessageBox.Show("デバッグユニットのIPアドレスを取得できませんでした。\r\nデバッグユニットに接続してください。",
+                        "IPアドレスの取得エラー", MessageBoxButton.OK, MessageBoxImage.Error);
         return;
       }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Security.Cryptography;
 using System.Text;
 using Xunit;
 
@@ -42,6 +44,12 @@ namespace TorvaLin.Tests
             string signature = DigitalSignature.CreateDigitalSignature("デバッグユニット", privateKey);
             Assert.True(DigitalSignature.VerifyDigitalSignature("デバッグユニット", signature, publicKey));
             Assert.False(DigitalSignature.VerifyDigitalSignature("デバッグユニット!", signature, publicKey));
+
+            // A 2048-bit key, and a SHA-256 signature as any RSA verifier reads it.
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
+            rsa.FromXmlString(publicKey);
+            Assert.Equal(2048, rsa.KeySize);
+            Assert.True(rsa.VerifyData(Encoding.UTF8.GetBytes("デバッグユニット"), "SHA256", Convert.FromBase64String(signature)));
         }
     }
 }

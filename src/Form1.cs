@@ -25,11 +25,12 @@ namespace TorvaLin
 
       if (udpClient == null)
       {
-        ((System.Windows.Forms.Button)sender).Enabled = false;
         // int.Parse throws on text that is not a number. Binding to IPAddress.Any receives on
-        // every local interface.
+        // every local interface. The button is disabled only once the port is bound, so a bad
+        // port can be corrected and tried again.
         IPEndPoint localEP = new IPEndPoint(IPAddress.Any, int.Parse(TextBox_RxPort.Text));
         udpClient = new UdpClient(localEP);
+        ((System.Windows.Forms.Button)sender).Enabled = false;
 
         udpClient.BeginReceive(ReceiveCallback, udpClient);
       }
@@ -50,6 +51,9 @@ namespace TorvaLin
       {
         Console.WriteLine("受信エラー({0}/{1})",
             e.Message, e.ErrorCode);
+        //10054(送信先のポートが閉じていた)の後もソケットは使えるので、再びデータ受信開始
+        if (e.ErrorCode == 10054)
+          udpClient.BeginReceive(ReceiveCallback, udpClient);
         return;
       }
       catch (ObjectDisposedException e)
@@ -80,19 +84,22 @@ namespace TorvaLin
     /// </summary>
     private void Button_Tx_Click(object sender, EventArgs e)
     {
-      //ボタンを押せなくすることにより、
-      //2回以上のクリックによるエラーを回避する
-      Button_Tx.Enabled = false;
-
       //byte[]にエンコードする
       byte[] snd = Encoding.UTF8.GetBytes(TextBox_TxMessage.Text);
       //UdpClientがListenしているか確認する
-      if (udpClient == null)
-        udpClient = new UdpClient();
+      //Listenしていなければ送信だけのUdpClientを使い、後から受信を開始できるようにする
+      UdpClient txClient = udpClient;
+      if (txClient == null)
+        txClient = new UdpClient();
 
       // The send button is never re-enabled, so each open of the form sends at most once.
-      udpClient.BeginSend(snd, snd.Length, TextBox_TxHostName.Text,
-          int.Parse(TextBox_TxPort.Text), SendCallback, udpClient);
+      txClient.BeginSend(snd, snd.Length, TextBox_TxHostName.Text,
+          int.Parse(TextBox_TxPort.Text), SendCallback, txClient);
+
+      //ボタンを押せなくすることにより、
+      //2回以上のクリックによるエラーを回避する
+      //（送信を始められた時だけ押せなくする）
+      Button_Tx.Enabled = false;
     }
 
     private void SendCallback(IAsyncResult ar)
@@ -113,6 +120,12 @@ namespace TorvaLin
       {
         Console.WriteLine("Socketは閉じられています。");
         return;
+      }
+      finally
+      {
+        //送信だけのために作ったUdpClientは閉じる
+        if (udpClient != this.udpClient)
+          udpClient.Close();
       }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -55,6 +56,44 @@ namespace TorvaLin.Tests
                 again.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
                 again.Bind(new IPEndPoint(IPAddress.Any, rxPort));
             }
+        }
+
+        [Fact]
+        public void ReceivingStartsAfterABadPortAndAfterASend()
+        {
+            int rxPort = FreeUdpPort();
+            Form1 form = new Form1();
+            form.Show();
+            Button rx = Find<Button>(form, "Button_Rx");
+            Button tx = Find<Button>(form, "Button_Tx");
+            Find<TextBox>(form, "TextBox_RxPort").Text = "ポート";
+            Assert.Throws<FormatException>(() => rx.PerformClick());
+            Assert.True(rx.Enabled);
+            Find<TextBox>(form, "TextBox_TxPort").Text = "ポート";
+            Assert.Throws<FormatException>(() => tx.PerformClick());
+            Assert.True(tx.Enabled);
+
+            using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                Find<TextBox>(form, "TextBox_TxHostName").Text = "127.0.0.1";
+                Find<TextBox>(form, "TextBox_TxPort").Text = ((IPEndPoint)peer.Client.LocalEndPoint).Port.ToString();
+                Find<TextBox>(form, "TextBox_TxMessage").Text = "先に送信";
+                tx.PerformClick();
+                peer.Client.ReceiveTimeout = 5000;
+                IPEndPoint remoteEP = null;
+                Assert.Equal("先に送信", Encoding.UTF8.GetString(peer.Receive(ref remoteEP)));
+
+                Find<TextBox>(form, "TextBox_RxPort").Text = rxPort.ToString();
+                rx.PerformClick();
+                byte[] hello = Encoding.UTF8.GetBytes("後から受信");
+                peer.Send(hello, hello.Length, "127.0.0.1", rxPort);
+                RichTextBox log = Find<RichTextBox>(form, "RichTextBox_Log");
+                Stopwatch watch = Stopwatch.StartNew();
+                while (!log.Text.Contains("後から受信") && watch.ElapsedMilliseconds < 5000)
+                    Application.DoEvents();
+                Assert.Contains("後から受信", log.Text);
+            }
+            form.Close();
         }
     }
 }

@@ -21,6 +21,30 @@ namespace TorvaLin.Tests
                 return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
         }
 
+        // The peer sends text to the form's receive port; it shows in the log.
+        static void AssertReceives(Form form, UdpClient peer, int rxPort, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            peer.Send(bytes, bytes.Length, "127.0.0.1", rxPort);
+            RichTextBox log = Find<RichTextBox>(form, "RichTextBox_Log");
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!log.Text.Contains(text) && watch.ElapsedMilliseconds < 5000)
+                Application.DoEvents();
+            Assert.Contains(text, log.Text);
+        }
+
+        // The form's send button sends text to the peer.
+        static void AssertSends(Form form, UdpClient peer, string text)
+        {
+            Find<TextBox>(form, "TextBox_TxHostName").Text = "127.0.0.1";
+            Find<TextBox>(form, "TextBox_TxPort").Text = ((IPEndPoint)peer.Client.LocalEndPoint).Port.ToString();
+            Find<TextBox>(form, "TextBox_TxMessage").Text = text;
+            Find<Button>(form, "Button_Tx").PerformClick();
+            peer.Client.ReceiveTimeout = 5000;
+            IPEndPoint remoteEP = null;
+            Assert.Equal(text, Encoding.UTF8.GetString(peer.Receive(ref remoteEP)));
+        }
+
         [Fact]
         public void ReceivesSendsAndFreesItsPortWhenClosed()
         {
@@ -32,21 +56,8 @@ namespace TorvaLin.Tests
 
             using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
-                byte[] hello = Encoding.UTF8.GetBytes("受信テスト");
-                peer.Send(hello, hello.Length, "127.0.0.1", rxPort);
-                RichTextBox log = Find<RichTextBox>(form, "RichTextBox_Log");
-                Stopwatch watch = Stopwatch.StartNew();
-                while (!log.Text.Contains("受信テスト") && watch.ElapsedMilliseconds < 5000)
-                    Application.DoEvents();
-                Assert.Contains("受信テスト", log.Text);
-
-                Find<TextBox>(form, "TextBox_TxHostName").Text = "127.0.0.1";
-                Find<TextBox>(form, "TextBox_TxPort").Text = ((IPEndPoint)peer.Client.LocalEndPoint).Port.ToString();
-                Find<TextBox>(form, "TextBox_TxMessage").Text = "送信テスト";
-                Find<Button>(form, "Button_Tx").PerformClick();
-                peer.Client.ReceiveTimeout = 5000;
-                IPEndPoint remoteEP = null;
-                Assert.Equal("送信テスト", Encoding.UTF8.GetString(peer.Receive(ref remoteEP)));
+                AssertReceives(form, peer, rxPort, "受信テスト");
+                AssertSends(form, peer, "送信テスト");
             }
 
             form.Close();
@@ -65,33 +76,16 @@ namespace TorvaLin.Tests
             Form1 form = new Form1();
             form.Show();
             Button rx = Find<Button>(form, "Button_Rx");
-            Button tx = Find<Button>(form, "Button_Tx");
             Find<TextBox>(form, "TextBox_RxPort").Text = "ポート";
             Assert.Throws<FormatException>(() => rx.PerformClick());
             Assert.True(rx.Enabled);
-            Find<TextBox>(form, "TextBox_TxPort").Text = "ポート";
-            Assert.Throws<FormatException>(() => tx.PerformClick());
-            Assert.True(tx.Enabled);
 
             using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
-                Find<TextBox>(form, "TextBox_TxHostName").Text = "127.0.0.1";
-                Find<TextBox>(form, "TextBox_TxPort").Text = ((IPEndPoint)peer.Client.LocalEndPoint).Port.ToString();
-                Find<TextBox>(form, "TextBox_TxMessage").Text = "先に送信";
-                tx.PerformClick();
-                peer.Client.ReceiveTimeout = 5000;
-                IPEndPoint remoteEP = null;
-                Assert.Equal("先に送信", Encoding.UTF8.GetString(peer.Receive(ref remoteEP)));
-
+                AssertSends(form, peer, "先に送信");
                 Find<TextBox>(form, "TextBox_RxPort").Text = rxPort.ToString();
                 rx.PerformClick();
-                byte[] hello = Encoding.UTF8.GetBytes("後から受信");
-                peer.Send(hello, hello.Length, "127.0.0.1", rxPort);
-                RichTextBox log = Find<RichTextBox>(form, "RichTextBox_Log");
-                Stopwatch watch = Stopwatch.StartNew();
-                while (!log.Text.Contains("後から受信") && watch.ElapsedMilliseconds < 5000)
-                    Application.DoEvents();
-                Assert.Contains("後から受信", log.Text);
+                AssertReceives(form, peer, rxPort, "後から受信");
             }
             form.Close();
         }

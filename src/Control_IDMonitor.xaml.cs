@@ -254,12 +254,13 @@ namespace TorvaLin
                 case UDPState_.State.IN_MONITOR:
                     // Post-increment means the check fires on the 21st tick without data, about 21
                     // × 0.3 s = 6.3 s. ReceiveIDMonitorData sets the count back to 0 on every
-                    // accepted "29" packet.
+                    // accepted "29" packet. The state leaves IN_MONITOR before the timeout dialog,
+                    // so the ticks that run under it do not time out again.
                     if (this.timeoutCount_++ >= 20)   // DispatcherTimerが0.3秒ごとなので、6秒以内にIDモニタからの受信があるかどうか確認する
                     {
                         this.timeoutCount_ = 0;
-                        this.TimeoutedInIDMonitor();
                         UDPState_.state_ = UDPState_.State.CLOSE;
+                        this.TimeoutedInIDMonitor();
                     }
                     break;
                 case UDPState_.State.CLOSE:
@@ -308,15 +309,16 @@ namespace TorvaLin
         // IDモニタ終了レスポンスのタイムアウト
         private void TimeoutEndIDMonitorResponseTimer_Tick(object sender, EventArgs e)
         {
-            // タイムアウトのエラーメッセージを表示し、タイマーを止める
-            MessageBox.Show("『IDモニタ終了』の処理をタイムアウトで中断しました。\r\nデバッグユニットの接続を確認して、再度『IDモニタ終了』を試みてください。",
-                            "エラー（タイムアウト）", MessageBoxButton.OK, MessageBoxImage.Error);
-            // The timer is stopped after the dialog closes. Because MessageBox pumps messages, the
-            // tick can fire again while the dialog is still open.
+            // タイマーを止めてから、タイムアウトのエラーメッセージを表示する
+            // The timer is stopped and the state set before the dialog. MessageBox pumps messages,
+            // so this tick cannot fire again under it, and a late end response no longer counts.
             this.timeoutEndIDMonitorResponseTimer_.Stop();
 
             // タイムアウト用ディスパッチタイマの設定を解除して、IDモニタ終了失敗の処理をしてもらう
             UDPState_.state_ = UDPState_.State.FAILED_ENDMONITOR;
+
+            MessageBox.Show("『IDモニタ終了』の処理をタイムアウトで中断しました。\r\nデバッグユニットの接続を確認して、再度『IDモニタ終了』を試みてください。",
+                            "エラー（タイムアウト）", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         // IDモニタ終了失敗の時の処理
@@ -383,8 +385,8 @@ namespace TorvaLin
             this.Button_StartIDMonitor.IsEnabled = false;
 
             // The receive socket is bound on port 10011 before the handshake so that data the unit
-            // sends right after accepting the start is not lost. The socket stays open when the
-            // start fails.
+            // sends right after accepting the start is not lost. The socket stays open, still
+            // receiving, when the start fails.
             this.OpenUDPRxSocket();
             if (!this.StartIDMonitorOrFalse(GlobalVar.MachineInfo.roleID)) return;
             this.SucceededStartIDMonitor();
@@ -747,9 +749,11 @@ namespace TorvaLin
                 // Binding a second client to it while one is open fails.
                 IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, 10011);
                 this.udpRxClient_ = new UdpClient(endPoint);
-            }
 
-            this.udpRxClient_.BeginReceive(new AsyncCallback(this.ReceiveCallback), this.udpRxClient_);
+                // A socket left open by a failed start is still receiving, so only a new one
+                // starts a receive.
+                this.udpRxClient_.BeginReceive(new AsyncCallback(this.ReceiveCallback), this.udpRxClient_);
+            }
         }
         // データ受信後の動作
         private void ReceiveCallback(IAsyncResult ar)
@@ -788,10 +792,10 @@ namespace TorvaLin
                 /// 自機(children)が control -> IDMonitor を2連続で数秒以内の操作をした場合を想定。
                 /// EndIDMonitorResponseのタイムアウトにより一度閉じたUDPソケットを、参加ボタンでIDMonitor開始する際に再度開きなおす。
                 /// その後に、EndIDMonitorResponseの遅れて受信したときにここに入ってくる。
-                Console.WriteLine("UDP Socketはすでに閉じられています。新しく受信用ソケットを作成します。");
-                // This makes a fresh socket on port 10011 and starts receiving on it. The stale
-                // callback returns without touching the state.
-                this.OpenUDPRxSocket();
+                Console.WriteLine("UDP Socketはすでに閉じられています。");
+                // The start has already opened its own socket, or will. The stale callback returns
+                // without touching the socket field or the state, so port 10011 stays free once
+                // the UI thread has closed it.
                 return;
             }
 
@@ -813,10 +817,12 @@ namespace TorvaLin
                     {
                         this.timeoutEndIDMonitorResponseTimer_.Stop();
                         this.ReceiveEndIDMonitorResponse(ref rcvBytes);
-                        // Returning here skips the re-arm below, so after an end response this
-                        // socket receives nothing more. A later start opens a new one once the
-                        // socket has been closed.
-                        return;
+                        // After a successful end, returning here skips the re-arm below, so this
+                        // socket receives nothing more; a later start opens a new one once the
+                        // socket has been closed. A response whose CRC failed returns to
+                        // monitoring, so receiving goes on for the data and the retried end.
+                        if (UDPState_.state_ == UDPState_.State.SUCCEEDED_ENDMONITOR)
+                            return;
                     }
                     break;
             }

@@ -144,15 +144,16 @@ namespace TorvaLin
 
         /// <summary>
         /// Fires once after 8 s with no end response. It stops itself and hands off to the tick as
-        /// a failed end.
+        /// a failed end before the dialog, so the timer does not fire again under it and a late
+        /// reply no longer counts.
         /// </summary>
         private void TimeoutEndIDMonitorResponseTimer_Tick(object sender, EventArgs e)
         {
+            timeoutEndIDMonitorResponseTimer_.Stop();
+            UDPState_.state_ = UDPState_.State.FAILED_ENDMONITOR;
             System.Windows.MessageBox.Show("『IDモニタ終了』の処理をタイムアウトで中断しました。\r\n" +
                                            "原因として、デバッグユニットの無線圏外にいることが考えられます。\r\n" +
                                            "デバッグユニットの接続を確認して、再度『IDモニタ終了』を試みてください。", "エラー（タイムアウト）");
-            timeoutEndIDMonitorResponseTimer_.Stop();
-            UDPState_.state_ = UDPState_.State.FAILED_ENDMONITOR;
         }
 
         /// <summary>
@@ -533,8 +534,10 @@ namespace TorvaLin
             {
                 IPEndPoint localEP = new IPEndPoint(IPAddress.Any, 10011);
                 udpRxClient_ = new UdpClient(localEP);
+                // A socket left open by a failed start is still receiving, so only a new one
+                // starts a receive.
+                udpRxClient_.BeginReceive(new AsyncCallback(ReceiveCallback), udpRxClient_);
             }
-            udpRxClient_.BeginReceive(new AsyncCallback(ReceiveCallback), udpRxClient_);
         }
 
         private void ReceiveCallback(IAsyncResult ar)
@@ -565,16 +568,15 @@ namespace TorvaLin
             }
             catch (ObjectDisposedException)
             {
-                // If the socket was disposed, a new one is created on port 10011 only when
-                // udpRxClient_ is null. Otherwise BeginReceive is called on the existing field.
-                Console.WriteLine("UDP Socketはすでに閉じられています。新しく受信用ソケットを作成します。");
-                OpenUDPRxSocket();
+                // The socket was closed on the UI thread; the next start opens a new one. This
+                // callback leaves udpRxClient_ alone, so port 10011 stays free.
+                Console.WriteLine("UDP Socketはすでに閉じられています。");
                 return;
             }
 
             // Frames are routed by the current state, using bytes 3 and 4 as the command code.
-            // Every path except a matched end response re-arms BeginReceive, so the receive loop
-            // stops only after the end-monitor reply.
+            // Every path except a successful end response re-arms BeginReceive, so the receive
+            // loop stops only after the end-monitor reply passes its CRC check.
             switch (UDPState_.state_)
             {
                 case UDPState_.State.IN_MONITOR:
@@ -591,10 +593,12 @@ namespace TorvaLin
                     if (rcvBytes.Length > 4 && rcvBytes[3] == 0x32 && rcvBytes[4] == 0x41)
                     {
                         // Stopping the timeout here keeps a late timeout tick from overwriting the
-                        // state this reply sets. No new receive is armed, because
-                        // SucceededEndIDMonitor closes this socket.
+                        // state this reply sets. After a success no new receive is armed, because
+                        // SucceededEndIDMonitor closes this socket; after a CRC failure monitoring
+                        // goes on, so receiving does too.
                         timeoutEndIDMonitorResponseTimer_.Stop();
                         ReceiveEndIDMonitorResponse(ref rcvBytes);
+                        if (UDPState_.state_ != UDPState_.State.SUCCEEDED_ENDMONITOR) { goto default; }
                     }
                     else { goto default; }
                     break;

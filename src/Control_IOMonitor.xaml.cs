@@ -114,8 +114,10 @@ namespace TorvaLin
         private void DispatcherTimer_Tick(object sender, EventArgs e)
         {
             // The display is redrawn every tick from ioMonitor_, whatever the state, so the grid
-            // shows the last packet received even after monitoring stops.
-            DisplayIOMonitor(baseIOButtonContainer_.GetNowChekedBaseId);
+            // shows the last packet received even after monitoring stops. The lock keeps it from
+            // reading a packet that the socket thread has only half written.
+            lock (ioMonitor_)
+                DisplayIOMonitor(baseIOButtonContainer_.GetNowChekedBaseId);
             switch (UDPState_.state_)
             {
                 case UDPState_.State.FAILED_ENDMONITOR:
@@ -136,12 +138,13 @@ namespace TorvaLin
                 case UDPState_.State.IN_MONITOR:
                     // The counter is reset by every monitor packet that passes the byte 3/4 check.
                     // With a 300 ms tick, 21 ticks with no such packet (about 6.3 s) end the
-                    // session as a timeout.
+                    // session as a timeout. The state leaves IN_MONITOR before the timeout dialog,
+                    // so the ticks that run under it do not time out again.
                     if (20 <= timeoutCount_++)
                     {
                         timeoutCount_ = 0;
-                        TimeoutedInIOMonitor();
                         UDPState_.state_ = UDPState_.State.CLOSE;
+                        TimeoutedInIOMonitor();
                     }
                     break;
             }
@@ -149,7 +152,7 @@ namespace TorvaLin
 
         /// <summary>
         /// Closes the UDP socket and returns the buttons to the not-monitoring layout. The caller
-        /// then sets the state to CLOSE.
+        /// has set the state to CLOSE.
         /// </summary>
         private void TimeoutedInIOMonitor()
         {
@@ -174,6 +177,8 @@ namespace TorvaLin
             // 『I/Oモニタ開始』を有効化して、『I/Oモニタ終了』を無効化
             Button_StartIOMonitor.IsEnabled = true;
             Button_EndIOMonitor.IsEnabled = false;
+            // 強制出力ボタンも無効化（送信だけのUdpClientが作られて、次の開始で受信できなくなるため）
+            Button_ControlForceOut.IsEnabled = false;
 
             UpdateProgressStatus(ProgressStateCode.IN_IOMONITOR_TIMEOUT);
         }
@@ -244,20 +249,20 @@ namespace TorvaLin
 
         /// <summary>
         /// Fires 8 s after the end request if no end response has stopped the timer. It stops
-        /// itself so it fires only once per attempt.
+        /// itself before the dialog so it fires only once per attempt.
         /// </summary>
         private void TimeoutEndIOMonitorResponseTimer_Tick(object sender, EventArgs e)
         {
+            timeoutEndIOMonitorResponseTimer_.Stop();
+
+            // The state is only changed here, before the dialog, so a late end response no longer
+            // counts. The matching UI changes happen on the next 300 ms tick.
+            UDPState_.state_ = UDPState_.State.FAILED_ENDMONITOR;
+
             MessageBox.Show("『I/Oモニタ終了』の処理をタイムアウトで中断しました。\r\nデバッグユニットの接続を確認して、再度『I/Oモニタ終了』を試みてください。",
                             "エラー（タイムアウト）",
                             MessageBoxButton.OK,
                             MessageBoxImage.Error);
-
-            timeoutEndIOMonitorResponseTimer_.Stop();
-
-            // The state is only changed here. The matching UI changes happen on the next 300 ms
-            // tick.
-            UDPState_.state_ = UDPState_.State.FAILED_ENDMONITOR;
         }
 
         /// <summary>
@@ -303,8 +308,8 @@ namespace TorvaLin
         }
 
         /// <summary>
-        /// Binds to port 10011 only the first time. Every call queues a new BeginReceive on the
-        /// existing client.
+        /// Binds to port 10011 only the first time, and starts receiving on the new client. A
+        /// client left open by a failed start is still receiving.
         /// </summary>
         private void OpenUDPSocket()
         {
@@ -315,10 +320,10 @@ namespace TorvaLin
 
                 // ローカルエンドポイントにバインドされたUdpClientを作成
                 udpClient_ = new UdpClient(localEP);
-            }
 
-            // ここで非同期的なデータの受信を開始
-            udpClient_.BeginReceive(ReceiveCallback, udpClient_);
+                // ここで非同期的なデータの受信を開始
+                udpClient_.BeginReceive(ReceiveCallback, udpClient_);
+            }
 
         }
 
@@ -386,17 +391,19 @@ namespace TorvaLin
                         // for a response that has arrived.
                         timeoutEndIOMonitorResponseTimer_.Stop();
                         ReceiveEndIOMonitorResponse(ref rcvBytes);
-                        // Returns without re-arming the receive, so nothing more is read after the
-                        // end response.
-                        return;
+                        // After a successful end it returns without re-arming the receive, so
+                        // nothing more is read. A response whose CRC failed returns to monitoring,
+                        // so receiving goes on.
+                        if (UDPState_.state_ == UDPState_.State.SUCCEEDED_ENDMONITOR)
+                            return;
                     }
                     break;
             }
 
             // 通信が切れたり、スマホから同じ端末にむけて通信を送信すると、ハンドラは生成されるが受信を開始されないため列挙された時に受信を開始する
             Encoding.UTF8.GetString(rcvBytes);
-            // Every packet that is not an end response, including unrecognised ones, re-arms the
-            // receive.
+            // Every packet that is not a successful end response, including unrecognised ones,
+            // re-arms the receive.
             uClient.BeginReceive(ReceiveCallback, uClient);
         }
 
@@ -452,15 +459,19 @@ namespace TorvaLin
                 return;
             }
 
-            // アドレスを最初にRefreshする
-            ioMonitor_.RefreshAddress();
-
-            // 受信データから、応答データを取得しIOアドレスマップに、受信データを取得する
-            for (int i = 11; i < rcvBytes.Length - 2; ++i)
+            // 表示のタイマーが書きかけのアドレスを読まないように、ロックして書き換える
+            lock (ioMonitor_)
             {
-                if (0 != rcvBytes[i])
+                // アドレスを最初にRefreshする
+                ioMonitor_.RefreshAddress();
+
+                // 受信データから、応答データを取得しIOアドレスマップに、受信データを取得する
+                for (int i = 11; i < rcvBytes.Length - 2; ++i)
                 {
-                    UpdateIOMonitor(rcvBytes[i], i);
+                    if (0 != rcvBytes[i])
+                    {
+                        UpdateIOMonitor(rcvBytes[i], i);
+                    }
                 }
             }
         }

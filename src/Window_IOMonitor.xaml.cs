@@ -515,7 +515,9 @@ namespace TorvaLin
         {
 
             // Display IO Monitor
-            DisplayIOMonitor(this.baseIOButtonContainer_.GetNowChekedBaseId);
+            // (locked, so a frame half written by the socket thread is not shown)
+            lock (this.ioMonitor_)
+                DisplayIOMonitor(this.baseIOButtonContainer_.GetNowChekedBaseId);
 
 
             //switch - case
@@ -638,13 +640,13 @@ namespace TorvaLin
 
         private void TimeoutEndIOMonitorResponseTimer_Tick(object sender, EventArgs e)
         {
-            System.Windows.MessageBox.Show("『I/Oモニタ終了』の処理をタイムアウトで中断しました。\r\n原因として、デバッグユニットの無線圏外にいることが考えられます。\r\nデバッグユニットの接続を確認して、再度『I/Oモニタ終了』を試みてください。", "エラー（タイムアウト）");
-
-            // Stopping the timer inside its own tick makes the timeout fire only once per end
-            // attempt. A late reply after this point is ignored because the state is no longer
-            // IN_ENDMONITOR.
+            // Stopping the timer inside its own tick, before the message box, makes the timeout
+            // fire only once per end attempt. A late reply after this point is ignored because
+            // the state is no longer IN_ENDMONITOR.
             this.timeoutEndIOMonitorResponseTimer_.Stop();
             Window_IOMonitor.UDPState_.state_ = Window_IOMonitor.UDPState_.State.FAILED_ENDMONITOR;
+
+            System.Windows.MessageBox.Show("『I/Oモニタ終了』の処理をタイムアウトで中断しました。\r\n原因として、デバッグユニットの無線圏外にいることが考えられます。\r\nデバッグユニットの接続を確認して、再度『I/Oモニタ終了』を試みてください。", "エラー（タイムアウト）");
         }
 
         #endregion For End IO Monitor
@@ -702,8 +704,8 @@ namespace TorvaLin
         // * "SocketError" was repeatedly occured at ReceiveCallback() when not having closed UdpClient
         void OpenUDPSocket()
         {
-            // An existing client is reused. Only BeginReceive is issued again, so one socket stays
-            // bound to port 10011.
+            // An existing client is reused, so one socket stays bound to port 10011. A client left
+            // open by a failed start is still receiving, so only a new one starts a receive.
             if (udpClient_ == null)
             {
 
@@ -711,10 +713,10 @@ namespace TorvaLin
                     );
 
                 udpClient_ = new UdpClient(ep);
-            }
 
-            // Recieve NBytes
-            udpClient_.BeginReceive(new AsyncCallback(ReceiveCallback), udpClient_);
+                // Recieve NBytes
+                udpClient_.BeginReceive(new AsyncCallback(ReceiveCallback), udpClient_);
+            }
         }
 
 
@@ -789,10 +791,11 @@ namespace TorvaLin
                 case Window_IOMonitor.UDPState_.State.IN_ENDMONITOR:
 
 
-                    // A frame with the end-monitor marker is the reply to the end command. The
-                    // method returns without calling BeginReceive again, so reception stops once
-                    // the reply arrives; later sends will not be read until OpenUDPSocket re-arms
-                    // it.
+                    // A frame with the end-monitor marker is the reply to the end command. After a
+                    // successful end the method returns without calling BeginReceive again, so
+                    // reception stops once the reply arrives; the socket is closed and the next
+                    // OpenUDPSocket opens a new one. A reply whose CRC failed returns to
+                    // monitoring, so reception goes on.
                     if (rcvBytes.Length > 4 && rcvBytes[3] == 0x32 && rcvBytes[4] == 0x34)
                     {
                         // Stop timout's response timer
@@ -801,7 +804,8 @@ namespace TorvaLin
                         // Check response of EndIOMonitor
                         ReceiveEndIOMonitorResponse(ref rcvBytes);
 
-                        return;
+                        if (Window_IOMonitor.UDPState_.state_ == Window_IOMonitor.UDPState_.State.SUCCEEDED_ENDMONITOR)
+                            return;
                     }
                     break;
 
@@ -862,16 +866,20 @@ namespace TorvaLin
             }
 
 
-            // 事前に貼りつきを防ぐ
-            this.ioMonitor_.RefreshAddress();
-
-
-            // IO Monitor Data: rcvBytes[11] ~ rcvBytes[rcvBytes.Length - 3]
-            for (var i = 11; i < rcvBytes.Length - 2 && (i - 11) * 8 < this.ioMonitor_.address_.Length; i++)
+            // Locked, so the UI timer never reads the points between the refresh and the update
+            lock (this.ioMonitor_)
             {
-                if (rcvBytes[i] != 0)
+                // 事前に貼りつきを防ぐ
+                this.ioMonitor_.RefreshAddress();
+
+
+                // IO Monitor Data: rcvBytes[11] ~ rcvBytes[rcvBytes.Length - 3]
+                for (var i = 11; i < rcvBytes.Length - 2 && (i - 11) * 8 < this.ioMonitor_.address_.Length; i++)
                 {
-                    UpdateIOMonitor(rcvBytes[i], i);
+                    if (rcvBytes[i] != 0)
+                    {
+                        UpdateIOMonitor(rcvBytes[i], i);
+                    }
                 }
             }
         }

@@ -478,20 +478,19 @@ namespace TorvaLin
     }
 
     /// <summary>
-    /// The parameter is named ssid but holds the password text. The rules are the same as for the
-    /// SSID, except the length range is 8 to 64 inclusive.
+    /// The rules are the same as for the SSID, except the length range is 8 to 64 inclusive.
     /// </summary>
-    private int ValidatePassword(string ssid)
+    private int ValidatePassword(string password)
     {
       /*文字数が足りない*/
-      if(ssid.Length < 8 || ssid.Length > 64)
+      if(password.Length < 8 || password.Length > 64)
       {
         Console.WriteLine("Not Accepted String Length.");
         return -1;
       }
       
       /*使用できない記号*/
-      if(Regex.IsMatch(ssid, @"[^0-9a-zA-Z-_]"))
+      if(Regex.IsMatch(password, @"[^0-9a-zA-Z-_]"))
       {
         Console.WriteLine("Forbiden String.");
         return -2;

@@ -409,16 +409,16 @@ namespace TorvaLin
         }
 
         // PASSWORDのバリデーションを行い、結果を戻り値として返却する
-        private int ValidatePassword(string ssid)
+        private int ValidatePassword(string password)
         {
             // 8～64文字でないとき
-            if (ssid.Length < 8 || ssid.Length > 64)
+            if (password.Length < 8 || password.Length > 64)
             {
                 System.Console.WriteLine("Not Accepted String Length.");
                 return -1;
             }
             //  英数字と"_"と"-"以外は×（正規表現で照合
-            if (Regex.IsMatch(ssid, "[^0-9a-zA-Z-_]"))
+            if (Regex.IsMatch(password, "[^0-9a-zA-Z-_]"))
             {
                 System.Console.WriteLine("Forbiden String.");
                 return -2;

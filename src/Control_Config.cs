@@ -292,7 +292,7 @@ namespace TorvaLin
           }
 
           /*IPアドレス検査*/
-          if(ValidateIPAddress(TextBox_IPAddress0.Text, 0) != 0 || ValidateIPAddress(TextBox_IPAddress1.Text, 1) != 0 || ValidateIPAddress(TextBox_IPAddress2.Text, 2) != 0 || ValidateIPAddress(TextBox_IPAddress3.Text, 3) != 0)
+          if(ValidateIPAddress(TextBox_IPAddress0.Text, (int)GlobalVar.DebugInfo.IPAddrSection.ONE) != 0 || ValidateIPAddress(TextBox_IPAddress1.Text, (int)GlobalVar.DebugInfo.IPAddrSection.TWO) != 0 || ValidateIPAddress(TextBox_IPAddress2.Text, (int)GlobalVar.DebugInfo.IPAddrSection.THREE) != 0 || ValidateIPAddress(TextBox_IPAddress3.Text, (int)GlobalVar.DebugInfo.IPAddrSection.FOUR) != 0)
           {
             MessageBox.Show("IPアドレスの入力が正しくありません。", "IPアドレスの入力エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             FailedUpdateWiFiSetting();
@@ -504,22 +504,22 @@ namespace TorvaLin
     {
       // All four boxes share one label, so it shows the error of the first failing octet only. The
       // label is cleared only when the checks run through without a failure, with octet 3 last.
-      if(UpdateLabelIPAddressValidation(TextBox_IPAddress0.Text, 0) != 0)
+      if(UpdateLabelIPAddressValidation(TextBox_IPAddress0.Text, (int)GlobalVar.DebugInfo.IPAddrSection.ONE) != 0)
       {
         return;
       }
       
-      if(UpdateLabelIPAddressValidation(TextBox_IPAddress1.Text, 1) != 0)
+      if(UpdateLabelIPAddressValidation(TextBox_IPAddress1.Text, (int)GlobalVar.DebugInfo.IPAddrSection.TWO) != 0)
       {
         return;
       }
       
-      if(UpdateLabelIPAddressValidation(TextBox_IPAddress2.Text, 2) != 0)
+      if(UpdateLabelIPAddressValidation(TextBox_IPAddress2.Text, (int)GlobalVar.DebugInfo.IPAddrSection.THREE) != 0)
       {
         return;
       }
       
-      if(UpdateLabelIPAddressValidation(TextBox_IPAddress3.Text, 3) != 0)
+      if(UpdateLabelIPAddressValidation(TextBox_IPAddress3.Text, (int)GlobalVar.DebugInfo.IPAddrSection.FOUR) != 0)
       {
         return;
       }
@@ -623,14 +623,14 @@ namespace TorvaLin
       int value = int.Parse(ip);
       switch(section)
       {
-        case 0:
+        case (int)GlobalVar.DebugInfo.IPAddrSection.ONE:
           // The first octet must be 1 to 223, so 0 and values of 224 and above are rejected.
           if(1 > value || value > 223)
           {
             return -10;
           }
           break;
-        case 1:
+        case (int)GlobalVar.DebugInfo.IPAddrSection.TWO:
           // The negative half of this test can never be true here, since only digits reach this
           // point.
           if(0 > value || value > 255)
@@ -638,13 +638,13 @@ namespace TorvaLin
             return -11;
           }
           break;
-        case 2:
+        case (int)GlobalVar.DebugInfo.IPAddrSection.THREE:
           if(0 > value || value > 255)
           {
             return -12;
           }
           break;
-        case 3:
+        case (int)GlobalVar.DebugInfo.IPAddrSection.FOUR:
           // The last octet must be 1 to 254, so 0 and 255 are rejected.
           if(1 > value || value > 254)
           {

@@ -434,7 +434,7 @@ namespace TorvaLin
         {
             private const int ADDR_MAX = 512;
 
-            public IOAddress[] address_ = new IOAddress[512];
+            public IOAddress[] address_ = new IOAddress[ADDR_MAX];
 
             // ctor:
             public IOMonitor()
@@ -1059,7 +1059,7 @@ namespace TorvaLin
         {
 
             // 強制出力解除コマンドをUDP送信する
-            if (0 != (int)Window_IOMonitor.UDPState_.state_)
+            if (Window_IOMonitor.UDPState_.state_ != Window_IOMonitor.UDPState_.State.CLOSE)
             {
                 UDPTxData(SendCommand.ReleaseForceOutData());
             }

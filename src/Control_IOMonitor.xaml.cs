@@ -272,7 +272,7 @@ namespace TorvaLin
         private void InitializeWindow()
         {
             // ベースアドレス 0のボタンをクリックした状態で初期化
-            ClickBaseIOButton((Button)this.FindName("Button_BaseIO_0"), 0);
+            ClickBaseIOButton(this.FindName("Button_BaseIO_0"), 0);
         }
 
 
@@ -401,7 +401,6 @@ namespace TorvaLin
             }
 
             // 通信が切れたり、スマホから同じ端末にむけて通信を送信すると、ハンドラは生成されるが受信を開始されないため列挙された時に受信を開始する
-            Encoding.UTF8.GetString(rcvBytes);
             // Every packet that is not a successful end response, including unrecognised ones,
             // re-arms the receive.
             uClient.BeginReceive(ReceiveCallback, uClient);

@@ -60,7 +60,7 @@ namespace TorvaLin
             // Page 0 must be checked before the display timer starts, because an unchecked state
             // makes the tick index with -1.
             ClickBaseIDButton(
-                (System.Windows.Controls.Button)this.FindName("Button_BaseID_0"),
+                this.FindName("Button_BaseID_0"),
                 0);
 
             // Button_StartIDMonitor - default:true
@@ -281,10 +281,9 @@ namespace TorvaLin
                     UpdateProgressStatus(ProgressStateCode.START_IDMONITOR_BEFORE_CONNECT);
                     TcpClient tcp = null;
                     NetworkStream nStream = null;
-                    string ipAddr = debugUnitIPv4_;
                     // An empty string means no default gateway was found. In that case the start
                     // is aborted before any TCP connection is attempted.
-                    if (ipAddr == "")
+                    if (debugUnitIPv4_ == "")
                     {
                         Console.WriteLine("デバッグユニットのIPアドレスを取得できませんでした。デバッグユニットに接続してください。");
                         MessageBox.Show("デバッグユニットのIPアドレスを取得できませんでした。\r\nデバッグユニットに接続してください。");
@@ -294,7 +293,7 @@ namespace TorvaLin
                     else
                     {
                         UpdateProgressStatus(ProgressStateCode.START_IDMONITOR_CONNECT);
-                        if (Helper.ConnectToDebugUnitOrFalse(ref tcp, ref nStream, ipAddr) == false)
+                        if (Helper.ConnectToDebugUnitOrFalse(ref tcp, ref nStream, debugUnitIPv4_) == false)
                         {
                             FailedStartIDMonitor(ProgressStateCode.START_IDMONITOR_ERROR_CONNECT);
                             return false;
@@ -603,8 +602,6 @@ namespace TorvaLin
                     else { goto default; }
                     break;
                 default:
-                    Encoding enc = Encoding.UTF8;
-                    string strs = enc.GetString(rcvBytes);
                     udpRxClient.BeginReceive(new AsyncCallback(ReceiveCallback), udpRxClient); // call callback again
                     break;
             }

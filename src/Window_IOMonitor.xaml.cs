@@ -244,10 +244,9 @@ namespace TorvaLin
 
 
                 // 4バイト分をupdateする
-                int keyId = id;
                 byte bit = 0x00;
 
-                switch (keyId)
+                switch (id)
                 {
                     case 0:
                     case 1:
@@ -612,7 +611,7 @@ namespace TorvaLin
             forceOutButtonContainer_.IsForcedOutputtable = false;
 
             // 強制出力ボタンを強制出力不可能状態の表示に戻す。
-            this.Button_ControlForceOut.Background = new SolidColorBrush(Colors.WhiteSmoke); ;
+            this.Button_ControlForceOut.Background = new SolidColorBrush(Colors.WhiteSmoke);
             this.Button_ControlForceOut.Content = "強制出力開始";
         }
 
@@ -660,7 +659,7 @@ namespace TorvaLin
         void InitializeWindow()
         {
             // Base IO Buttonの初期押下状態は、Base=0
-            ClickBaseIOButton((Button)this.FindName("Button_BaseIO_0"), 0);
+            ClickBaseIOButton(this.FindName("Button_BaseIO_0"), 0);
         }
 
         #endregion On Load
@@ -1620,10 +1619,9 @@ namespace TorvaLin
                     ns = null;
 
 
-                    string debugUnitIPString = debugUnitIPv4_;
                     // When the lookup yields an empty string the start is abandoned and the
                     // buttons are re-enabled by FailedStartIOMonitor.
-                    if (debugUnitIPString == "")
+                    if (debugUnitIPv4_ == "")
                     {
                         Console.WriteLine("デバッグユニットのIPアドレスを取得できませんでした。デバッグユニットに接続してください。");
 
@@ -1636,7 +1634,7 @@ namespace TorvaLin
 
 
                     // デバッグユニットと接続を行う
-                    if (Helper.ConnectToDebugUnitOrFalse(ref tcpClient, ref ns, debugUnitIPString) == false)
+                    if (Helper.ConnectToDebugUnitOrFalse(ref tcpClient, ref ns, debugUnitIPv4_) == false)
                     {
                         FailedStartIOMonitor();
                         return false;
@@ -1785,7 +1783,7 @@ namespace TorvaLin
 
 
                 // MakeForceBytes
-                byte[] tmpBytes = new byte[4]; ;
+                byte[] tmpBytes = new byte[4];
                 MakeForceData(ref tmpBytes);
                 UDPTxData(SendCommand.ForceOutData(forceOutButtonContainer_.addressSetting_.GetBaseAddress, tmpBytes));
 

@@ -224,15 +224,15 @@ namespace TorvaLin
 
         private void Button_IOMonitor_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Window_IOMonitor create = new Window_IOMonitor();
-            create.Show();
+            Window_IOMonitor window = new Window_IOMonitor();
+            window.Show();
             this.Close(); // close current window
         }
 
         private void Button_AboutThisSoftware_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Window_AboutThisSoftware create = new Window_AboutThisSoftware();
-            create.Show();
+            Window_AboutThisSoftware window = new Window_AboutThisSoftware();
+            window.Show();
         }
 
         /// <summary>
@@ -634,7 +634,7 @@ namespace TorvaLin
             }
 
             // get variable diterminer
-            string idRegisterLength_ =
+            string idRegisterLengthHex =
                 "" +
                 (char)rcvBytes[7] +
                 (char)rcvBytes[8] +
@@ -643,9 +643,9 @@ namespace TorvaLin
                 ;
 
             // convert string to int
-            int idRegisterLength_int_;
-            if (int.TryParse(idRegisterLength_, System.Globalization.NumberStyles.AllowHexSpecifier,
-                             System.Globalization.NumberFormatInfo.CurrentInfo, out idRegisterLength_int_) == false)
+            int idRegisterLength;
+            if (int.TryParse(idRegisterLengthHex, System.Globalization.NumberStyles.AllowHexSpecifier,
+                             System.Globalization.NumberFormatInfo.CurrentInfo, out idRegisterLength) == false)
             {
                 Console.WriteLine("LENGTH ERROR: ReceiveIDMonitorData()");
                 return;
@@ -654,9 +654,9 @@ namespace TorvaLin
             // The length is rejected if it is negative, if the frame cannot hold two blocks of
             // length/2 bytes after byte 11, or if length/2 * 4 bits would exceed the 512 entries.
             // For example, 256 gives 128 bytes per block, which is exactly 512 addresses.
-            if (idRegisterLength_int_ < 0 ||
-                11 + (idRegisterLength_int_ / 2) * 2 > rcvBytes.Length ||
-                (idRegisterLength_int_ / 2) * 4 > idMonitor_.address_.Length)
+            if (idRegisterLength < 0 ||
+                11 + (idRegisterLength / 2) * 2 > rcvBytes.Length ||
+                (idRegisterLength / 2) * 4 > idMonitor_.address_.Length)
             {
                 Console.WriteLine("LENGTH ERROR: ReceiveIDMonitorData()");
                 return;
@@ -664,23 +664,23 @@ namespace TorvaLin
 
             // Only the low four bits of each byte are used. Bits 0x01, 0x02, 0x04 and 0x08 map to
             // four consecutive addresses, so one byte covers 4 addresses.
-            byte[] ioRegister_ = new byte[idRegisterLength_int_ / 2]; // 1byte has 1bit[register] - 4bit
-            Array.Copy(rcvBytes, 11, ioRegister_, 0, idRegisterLength_int_ / 2);
+            byte[] existsRegisters = new byte[idRegisterLength / 2]; // 1byte has 1bit[register] - 4bit
+            Array.Copy(rcvBytes, 11, existsRegisters, 0, idRegisterLength / 2);
 
-            byte[] connectRegister_ = new byte[idRegisterLength_int_ / 2]; // 1byte has 1bit[register] - 4bit
+            byte[] isDisconnections = new byte[idRegisterLength / 2]; // 1byte has 1bit[register] - 4bit
             // The disconnect block starts right after the register block, at offset 11 + length/2.
-            Array.Copy(rcvBytes, 11 + ioRegister_.Length, connectRegister_, 0, idRegisterLength_int_ / 2);
+            Array.Copy(rcvBytes, 11 + existsRegisters.Length, isDisconnections, 0, idRegisterLength / 2);
 
             // update i/o table
             int addr_count = 0x00;
-            byte[] bitArray_ = new byte[] { 0x01, 0x02, 0x04, 0x08 };
+            byte[] bitMasks = new byte[] { 0x01, 0x02, 0x04, 0x08 };
 
             // for Register
-            for (int addr = 0; addr < ioRegister_.Length; addr++) // per 2[byte] -> 4[bit]
+            for (int addr = 0; addr < existsRegisters.Length; addr++) // per 2[byte] -> 4[bit]
             {
-                for (int modBit = 0; modBit < bitArray_.Length; modBit++)
+                for (int modBit = 0; modBit < bitMasks.Length; modBit++)
                 {
-                    if ((ioRegister_[addr] & (bitArray_[modBit])) != 0)
+                    if ((existsRegisters[addr] & (bitMasks[modBit])) != 0)
                     {
                         idMonitor_.address_[addr_count++].ExistsRegister = true;
                     }
@@ -693,11 +693,11 @@ namespace TorvaLin
 
             // for Disconect
             addr_count = 0x00;
-            for (int addr = 0; addr < connectRegister_.Length; addr++) // per 2[byte] -> 4[bit]
+            for (int addr = 0; addr < isDisconnections.Length; addr++) // per 2[byte] -> 4[bit]
             {
-                for (int modBit = 0; modBit < bitArray_.Length; modBit++)
+                for (int modBit = 0; modBit < bitMasks.Length; modBit++)
                 {
-                    if ((connectRegister_[addr] & (bitArray_[modBit])) != 0)
+                    if ((isDisconnections[addr] & (bitMasks[modBit])) != 0)
                     {
                         idMonitor_.address_[addr_count++].IsDisconnecting = true;
                     }
@@ -879,8 +879,8 @@ namespace TorvaLin
 
         private void Button_Config_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Window_Config create = new Window_Config();
-            create.Show();
+            Window_Config window = new Window_Config();
+            window.Show();
             this.Close(); // close current window
         }
 
